@@ -16,8 +16,8 @@ namespace AppServerBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -28,7 +28,7 @@ namespace AppServerBridge
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             int loginStateLogin = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (loginStateLogin == 1)
@@ -616,12 +616,12 @@ namespace AppServerBridge
         }
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            ServiceWrapper<ServiceReference.IAppServerService> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IAppServerService> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerService>(host, port);
 
             com = serviceWrapper.Channel;
         }

@@ -7,7 +7,7 @@ namespace AppServerBridge
     [Guid("FA6EDB7B-D15C-4F3E-89A7-9DB6AA0D31E7")]
     public interface IAppServerComBridge
     {
-        void Set_Appserver(String valueA, string valueB);
+        void Set_Appserver(String host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
