@@ -445,9 +445,7 @@ namespace AppServerBridge
             {
                 object[] pDataIN_aux = (object[])pDataIN;
 
-                int retval = com.GenerarRMT(pDataIN_aux);
-
-                return retval;
+                return com.GenerarRMT(pDataIN_aux);
             }
             catch (FaultException ex)
             {
@@ -621,9 +619,7 @@ namespace AppServerBridge
             g_host = host;
             g_port = port;
 
-            ServiceWrapper<ServiceReference.IAppServerService> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerService>(host, port);
-
-            com = serviceWrapper.Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel;
         }
         private void OnChannelFaulted(Object sender, EventArgs e)
         {
