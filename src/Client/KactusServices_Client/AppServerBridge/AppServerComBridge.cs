@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using KactusDiscovery;
 using System.ServiceModel;
-using System.Security.Cryptography;
 
 namespace AppServerBridge
 {
