@@ -78,7 +78,7 @@ namespace AppServerBridge.Tests
             Guardar(bridge, "Empleados", filas);
 
             object parametros = DBNull.Value;
-            Assert.Equal(3000, Leer(bridge, "Empleados", ref parametros).Length);
+            Assert.Equal(filas.Length, Leer(bridge, "Empleados", ref parametros).Length);
         }
 
         [Fact]
